@@ -55,14 +55,14 @@ namespace NBioScanSample
             }            
 
 			NBioScan.Type.VERSION Version = new NBioScan.Type.VERSION();
-            m_NBioScan.GetVersion(ref Version);
+            m_NBioScan.GetVersion(out Version);
             this.Title = string.Format("eNBioScan Demo (Version : v{0}.{1})", Version.Major, Version.Minor);
             cboDeviceList.Items.Clear();
 
             UInt32 deviceCount = 0;
             Int16[] dummy = null;
             // The IDs array is not used; only the count and the extended info array are read.
-            m_NBioScan.EnumerateDevice(ref deviceCount, ref dummy, ref m_DeviceInfoEx);
+            m_NBioScan.EnumerateDevice(out deviceCount, out dummy, out m_DeviceInfoEx);
             if (m_NBioScan.m_dwResult != 0)
             {
                 MessageBox.Show(m_msg.ErrorMessage(m_NBioScan.m_dwResult));
@@ -126,6 +126,8 @@ namespace NBioScanSample
 
         private void btnAutoDetection_Click(object sender, RoutedEventArgs e)
         {
+            NBioScanCheckFinger dlg = new NBioScanCheckFinger(m_NBioScan);
+            dlg.ShowDialog();
         }
 
     }

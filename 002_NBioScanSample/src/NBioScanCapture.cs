@@ -81,7 +81,7 @@ namespace NBioScanSample
                 m_CaptureOption.TimeOut = (uint)0xffffffff;
                 m_CaptureOption.ImageQuality = (uint)0xffffffff;
 
-                if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL)
+                if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL_SINGLE)
                 {
                     m_CaptureOption.RollPreviewStopQuality = (uint)0xffffffff;
 
@@ -112,7 +112,7 @@ namespace NBioScanSample
                 m_CaptureOption.TimeOut = 0xffff;
                 // Manual capture ends on a button press, so the preview stop quality is cleared.
                 m_CaptureOption.RollPreviewStopQuality = 0;
-                if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL)
+                if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL_SINGLE)
                 {
                     m_CaptureOption.ImageQuality = (uint)0xffffffff;
 
@@ -137,9 +137,9 @@ namespace NBioScanSample
         {
             bool bRet = true;
             if (CFType == "Roll")
-                m_CaptureOption.CFType = NBioScan.Type.CF_TYPE.ROLL;
+                m_CaptureOption.CFType = NBioScan.Type.CF_TYPE.ROLL_SINGLE;
             else if (CFType == "Flat")
-                m_CaptureOption.CFType = NBioScan.Type.CF_TYPE.FLAT;
+                m_CaptureOption.CFType = NBioScan.Type.CF_TYPE.FLAT_SINGLE;
             else
             {
                 System.Windows.Forms.MessageBox.Show("Invalid Capture Type");
@@ -186,7 +186,7 @@ namespace NBioScanSample
             () =>
             {
                 pgCurrentQuality.Value = CQuality;
-                if (szComposing != null && m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL)
+                if (szComposing != null && m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL_SINGLE)
                 {
                     txtCompose.Text = "Composing....";
                     Beep(0x03c0, 100);
@@ -231,7 +231,7 @@ namespace NBioScanSample
         /// </summary>
         public void CaptureThreadFun()
         {
-            m_NBioScan.Capture(ref m_CapturedImage, m_CaptureOption);
+            m_NBioScan.Capture(out m_CapturedImage, m_CaptureOption);
 
             
             // The result is read inside the lambda, on the UI thread, after Capture has returned.
@@ -392,7 +392,7 @@ namespace NBioScanSample
             NBioScan.Type.INIT_INFO_0 StOption = new NBioScan.Type.INIT_INFO_0();
             // Read, change one field, write back, so the other init settings keep their current
             // values.
-            m_NBioScan.GetInitInfo(ref StOption);
+            m_NBioScan.GetInitInfo(out StOption);
 
             ControlsEnabled(false);
 
@@ -433,7 +433,7 @@ namespace NBioScanSample
                         m_bFlatStop = false;
                         // Blocks the UI thread until Capture finishes; the callback keeps messages
                         // pumping.
-                        m_NBioScan.Capture(ref m_CapturedImage, m_CaptureOption);
+                        m_NBioScan.Capture(out m_CapturedImage, m_CaptureOption);
 
                         if (m_NBioScan.m_dwResult == 0)
                         {
@@ -512,7 +512,7 @@ namespace NBioScanSample
                     if (rdoAuto.IsChecked == true)   // Auto Capture
                     {
                         m_bFlatStop = false;
-                        m_NBioScan.Capture(ref m_CapturedImage, m_CaptureOption);
+                        m_NBioScan.Capture(out m_CapturedImage, m_CaptureOption);
 
                         if (m_NBioScan.m_dwResult == 0)
                         {

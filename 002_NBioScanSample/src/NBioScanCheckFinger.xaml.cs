@@ -50,7 +50,7 @@ namespace NBioScanSample
             bool bFingerExist = false;
             while (!m_bStopCheckFinger)
             {
-                m_NBioScan.CheckFinger(ref bFingerExist);
+                m_NBioScan.CheckFinger(out bFingerExist);
                 if (m_NBioScan.m_dwResult == 0)
                 {
                     // The ellipse belongs to the UI thread, so the colour is changed through its

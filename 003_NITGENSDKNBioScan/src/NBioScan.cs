@@ -205,6 +205,15 @@ namespace NITGEN.SDK.NBioScan
 				ANGLE_270												= 0x0003,
 			}
 
+			/// <summary>
+			/// Goes into INIT_INFO_0.RollComposeType.
+			/// </summary>
+			public enum ROLL_PROC_METHOD : int
+			{
+				ROLL_PROC_METHOD_REGULAR								= 0x0000,
+				ROLL_PROC_METHOD_LIGHT									= 0x0001,
+			}
+
 			public enum FINGER_ID : int
 			{
 				UNKNOWN													= 0x0000,
@@ -1367,6 +1376,50 @@ namespace NITGEN.SDK.NBioScan
 			return m_dwResult;
 		}
 
+		/// <summary>
+		/// Both arrays stay owned by the library, which has no free call for them, so they are
+		/// only copied. On failure DeviceID and DeviceInfoEx stay null.
+		/// </summary>
+		public unsafe uint EnumerateDevice(out uint NumDevice, out Int16[] DeviceID, out NBioScan.Type.DEVICE_INFO_EX[] DeviceInfoEx)
+		{
+			m_dwResult = 0x00000000;
+			DeviceID = null;
+			DeviceInfoEx = null;
+
+			uint _NumDevice = 0;
+			short* _pDeviceID = null;
+			_NBioScan_DEVICE_INFO_EX* _pDeviceInfoEx = null;
+			m_dwResult = NBioScan_EnumerateDevice(m_hNBioScan, &_NumDevice, &_pDeviceID, &_pDeviceInfoEx);
+
+			NumDevice = _NumDevice;
+
+			if (m_dwResult == 0x00000000)
+			{
+				DeviceID = new Int16[_NumDevice];
+				DeviceInfoEx = new NBioScan.Type.DEVICE_INFO_EX[_NumDevice];
+
+				for (int i = 0; i < _NumDevice; i++)
+				{
+					DeviceID[i] = _pDeviceID[i];
+
+					DeviceInfoEx[i].NameID = _pDeviceInfoEx[i].NameID;
+					DeviceInfoEx[i].Instance = _pDeviceInfoEx[i].Instance;
+					// Each character buffer is read from its first byte up to its first zero byte.
+					DeviceInfoEx[i].Name = new string(&_pDeviceInfoEx[i].Name01);
+					DeviceInfoEx[i].Description = new string(&_pDeviceInfoEx[i].Description001);
+					DeviceInfoEx[i].Dll = new string(&_pDeviceInfoEx[i].Dll01);
+					DeviceInfoEx[i].Sys = new string(&_pDeviceInfoEx[i].Sys01);
+					DeviceInfoEx[i].bSupportAutoOn = _pDeviceInfoEx[i].bSupportAutoOn;
+					DeviceInfoEx[i].bSupportRoll = _pDeviceInfoEx[i].bSupportRoll;
+					DeviceInfoEx[i].Brightness = _pDeviceInfoEx[i].Brightness;
+					DeviceInfoEx[i].Contrast = _pDeviceInfoEx[i].Contrast;
+					DeviceInfoEx[i].Gain = _pDeviceInfoEx[i].Gain;
+				}
+			}
+
+			return m_dwResult;
+		}
+
 		public uint OpenDevice(Int16 DeviceID)
 		{
 			m_dwResult = 0x00000000;
@@ -1548,6 +1601,100 @@ namespace NITGEN.SDK.NBioScan
 		public uint Process(NBioScan.Type.PROCESS_OPTION ProcessOption, NBioScan.Type.CAPTURED_IMAGE CapturedImage, out NBioScan.Type.TEMPLATES_DATA TemplateData)
 		{
 			return this.Process(ProcessOption, CapturedImage, out TemplateData, (NBioScan.Type.TEMPLATES_DATA)null);
+		}
+
+		/// <summary>
+		/// On null input or failure, TemplateData is an empty object, not null. The copied image
+		/// and stored templates are freed in every path past the null check, and the native
+		/// templates are freed with FreeTemplates after copying.
+		/// </summary>
+		public unsafe uint Process(NBioScan.Type.PROCESS_OPTION ProcessOption, NBioScan.Type.CAPTURED_IMAGE CapturedImage, out NBioScan.Type.TEMPLATES_DATA TemplateData, NBioScan.Type.TEMPLATES_DATA StoredTemplates)
+		{
+			TemplateData = new NBioScan.Type.TEMPLATES_DATA();
+
+			if (ProcessOption == null || CapturedImage == null)
+			{
+				m_dwResult = NBioScan.Error.INVALID_PARAM;
+				return m_dwResult;
+			}
+			else
+				m_dwResult = 0x00000000;
+
+			_NBioScan_PROCESS_OPTION* _pProcessOption = stackalloc _NBioScan_PROCESS_OPTION[1];
+
+			(*_pProcessOption).TemplateType = ProcessOption.TemplateType;
+			(*_pProcessOption).FingerID01 = ProcessOption.FingerID[0];
+			(*_pProcessOption).FingerID02 = ProcessOption.FingerID[1];
+			(*_pProcessOption).FingerID03 = ProcessOption.FingerID[2];
+			(*_pProcessOption).FingerID04 = ProcessOption.FingerID[3];
+			(*_pProcessOption).FingerID05 = ProcessOption.FingerID[4];
+			(*_pProcessOption).FingerID06 = ProcessOption.FingerID[5];
+			(*_pProcessOption).FingerID07 = ProcessOption.FingerID[6];
+			(*_pProcessOption).FingerID08 = ProcessOption.FingerID[7];
+			(*_pProcessOption).FingerID09 = ProcessOption.FingerID[8];
+			(*_pProcessOption).FingerID10 = ProcessOption.FingerID[9];
+
+			_NBioScan_CAPTURED_IMAGE* _pCapturedImage = stackalloc _NBioScan_CAPTURED_IMAGE[1];
+
+			int _nImageSize = (int)(CapturedImage.Width * CapturedImage.Height);
+
+			(*_pCapturedImage).CFType = CapturedImage.CFType;
+			(*_pCapturedImage).Width = CapturedImage.Width;
+			(*_pCapturedImage).Height = CapturedImage.Height;
+			(*_pCapturedImage).Image = (byte*)(IntPtr)Marshal.AllocHGlobal(_nImageSize);
+			Marshal.Copy(CapturedImage.Image, 0, (IntPtr)(*_pCapturedImage).Image, _nImageSize);
+
+			_NBioScan_TEMPLATES_DATA* _pStoredTemplates = stackalloc _NBioScan_TEMPLATES_DATA[1];
+
+			// Without stored templates the library gets null for them.
+			if (StoredTemplates == null)
+				_pStoredTemplates = null;
+			else
+			{
+				(*_pStoredTemplates).TemplateType = StoredTemplates.TemplateType;
+				(*_pStoredTemplates).TemplateCount = StoredTemplates.TemplateCount;
+				(*_pStoredTemplates).TemplateData = (_NBioScan_TEMPLATE_DATA*)(IntPtr)Marshal.AllocHGlobal(sizeof(_NBioScan_TEMPLATE_DATA) * StoredTemplates.TemplateCount);
+
+				for (byte i = 0; i < StoredTemplates.TemplateCount; i++)
+				{
+					(*_pStoredTemplates).TemplateData[i].FingerID = StoredTemplates.TemplateData[i].FingerID;
+					(*_pStoredTemplates).TemplateData[i].Length = (uint)StoredTemplates.TemplateData[i].Data.Length;
+					(*_pStoredTemplates).TemplateData[i].Data = (byte*)(IntPtr)Marshal.AllocHGlobal(StoredTemplates.TemplateData[i].Data.Length);
+					Marshal.Copy(StoredTemplates.TemplateData[i].Data, 0, (IntPtr)(*_pStoredTemplates).TemplateData[i].Data, StoredTemplates.TemplateData[i].Data.Length);
+				}
+			}
+
+			_NBioScan_TEMPLATES_DATA* _pTemplateData = stackalloc _NBioScan_TEMPLATES_DATA[1];
+			m_dwResult = NBioScan_Process(this.m_hNBioScan, _pProcessOption, _pCapturedImage, _pTemplateData, _pStoredTemplates);
+
+			if (m_dwResult == 0x00000000)
+			{
+				TemplateData.TemplateType = (*_pTemplateData).TemplateType;
+				TemplateData.TemplateCount = (*_pTemplateData).TemplateCount;
+				TemplateData.TemplateData = new NBioScan.Type.TEMPLATE_DATA[(*_pTemplateData).TemplateCount];
+
+				for (byte i = 0; i < (*_pTemplateData).TemplateCount; i++)
+				{
+					TemplateData.TemplateData[i] = new NBioScan.Type.TEMPLATE_DATA();
+					TemplateData.TemplateData[i].FingerID = (*_pTemplateData).TemplateData[i].FingerID;
+					TemplateData.TemplateData[i].Data = new byte[(*_pTemplateData).TemplateData[i].Length];
+					Marshal.Copy((IntPtr)(*_pTemplateData).TemplateData[i].Data, TemplateData.TemplateData[i].Data, 0, (int)(*_pTemplateData).TemplateData[i].Length);
+				}
+
+				// The native templates are freed only after every template is copied out.
+				NBioScan_FreeTemplates(this.m_hNBioScan, _pTemplateData);
+			}
+
+			if (_pStoredTemplates != null)
+			{
+				for (byte i = 0; i < (*_pStoredTemplates).TemplateCount; i++)
+					Marshal.FreeHGlobal((IntPtr)(*_pStoredTemplates).TemplateData[i].Data);
+				Marshal.FreeHGlobal((IntPtr)(*_pStoredTemplates).TemplateData);
+			}
+
+			Marshal.FreeHGlobal((IntPtr)(*_pCapturedImage).Image);
+
+			return m_dwResult;
 		}
 
 		/// <summary>
