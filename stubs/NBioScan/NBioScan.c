@@ -5,6 +5,7 @@
  * NBIOSCAN_FINGER, read at each call; no variable or no file means no finger. Every rule here is
  * the stand-in's own.
  */
+#include <errno.h>
 #include <math.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -557,7 +558,8 @@ uint32_t NBioScan_Capture(STATE *h, NBioScan_CAPTURED_IMAGE *pImage, const NBioS
 			free(frame);
 			return ERR_CAPTURE_TIMEOUT;
 		}
-		nanosleep(&(struct timespec){ 0, 100 * 1000000L }, NULL);
+		for (struct timespec wait = { 0, 100 * 1000000L }; nanosleep(&wait, &wait) != 0 && errno == EINTR; )
+			;
 	}
 	if (!frame)
 		return ERR_CAPTURE_FAIL;
