@@ -49,19 +49,25 @@ public class CheckFingerTests : IDisposable
 		return m_Dialog.Invoke(read);
 	}
 
-	private void WaitFor(string message)
+	/// <summary>
+	/// Polls the dialog's state for up to 10 s until the condition holds.
+	/// </summary>
+	private void WaitUntil(Func<bool> condition)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		while (!message.Equals(Read(() => m_Dialog.Controls["LB_MESSAGE"].Text)) && watch.ElapsedMilliseconds < 10000)
+		while (!(bool)Read(() => condition()) && watch.ElapsedMilliseconds < 10000)
 			Thread.Sleep(50);
+	}
+
+	private void WaitFor(string message)
+	{
+		WaitUntil(() => message == m_Dialog.Controls["LB_MESSAGE"].Text);
 		Assert.Equal(message, Read(() => m_Dialog.Controls["LB_MESSAGE"].Text));
 	}
 
 	private void WaitForStartEnabled()
 	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!(bool)Read(() => m_Dialog.Controls["BT_START"].Enabled) && watch.ElapsedMilliseconds < 10000)
-			Thread.Sleep(50);
+		WaitUntil(() => m_Dialog.Controls["BT_START"].Enabled);
 		Assert.True((bool)Read(() => m_Dialog.Controls["BT_START"].Enabled));
 		Assert.False((bool)Read(() => m_Dialog.Controls["BT_STOP"].Enabled));
 	}

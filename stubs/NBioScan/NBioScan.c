@@ -127,11 +127,17 @@ static int16_t device_id(int i)
 	return (int16_t)(DEVICES[i].NameID + (DEVICES[i].Instance << 8));
 }
 
+/* The finger file, opened; NULL when there is no finger. */
+static FILE *open_finger(void)
+{
+	const char *path = getenv("NBIOSCAN_FINGER");
+	return path ? fopen(path, "rb") : NULL;
+}
+
 /* Reads the finger file into a new pixel buffer; NULL when there is no finger. */
 static uint8_t *read_finger(uint32_t *pWidth, uint32_t *pHeight)
 {
-	const char *path = getenv("NBIOSCAN_FINGER");
-	FILE *f = path ? fopen(path, "rb") : NULL;
+	FILE *f = open_finger();
 	uint8_t *pixels = NULL;
 	unsigned w, h, maxval;
 	int c;
@@ -264,9 +270,15 @@ static int32_t match(const uint8_t *a, const uint8_t *b, int32_t *pnHitNumber)
 	return sab <= 0 ? 0 : (int32_t)(100.0 * sab / sqrt(saa * sbb) + 0.5);
 }
 
+/* Template types ANSI, ISO, MAX400 and MAX600 */
+static int valid_type(int32_t type)
+{
+	return type >= 0 && type <= 3;
+}
+
 static int valid_template(int32_t type, const NBioScan_TEMPLATE_DATA *t)
 {
-	return t && t->Data && t->Length == TEMPLATE_LENGTH && type >= 0 && type <= 3;
+	return t && t->Data && t->Length == TEMPLATE_LENGTH && valid_type(type);
 }
 
 static double now_ms(void)
@@ -495,7 +507,6 @@ uint32_t NBioScan_CheckFinger(STATE *h, int32_t *pbFingerExist)
 {
 	int i;
 	uint32_t ret = opened_device(h, DEVICE_ID_AUTO, &i);
-	const char *path = getenv("NBIOSCAN_FINGER");
 	FILE *f;
 
 	if (ret != ERR_NONE)
@@ -504,7 +515,7 @@ uint32_t NBioScan_CheckFinger(STATE *h, int32_t *pbFingerExist)
 		return ERR_NOT_SUPPORT_AUTOON;
 	if (!pbFingerExist)
 		return ERR_INVALID_PARAM;
-	*pbFingerExist = path && (f = fopen(path, "rb")) != NULL && fclose(f) == 0;
+	*pbFingerExist = (f = open_finger()) != NULL && fclose(f) == 0;
 	return ERR_NONE;
 }
 
@@ -588,7 +599,7 @@ uint32_t NBioScan_Process(STATE *h, const NBioScan_PROCESS_OPTION *pOption, cons
 		return ERR_INVALID_HANDLE;
 	if (!pOption || !pImage || !pImage->Image || !pTemplateData)
 		return ERR_INVALID_PARAM;
-	if (pOption->TemplateType < 0 || pOption->TemplateType > 3)
+	if (!valid_type(pOption->TemplateType))
 		return ERR_INVALID_TEMPLATE_TYPE;
 	if ((count = find_regions(pImage, regions)) == 0)
 		return ERR_EXTRACTION_FAIL;
@@ -649,7 +660,7 @@ uint32_t NBioScan_CompareTwo(STATE *h, int32_t nStoredType, const NBioScan_TEMPL
 {
 	if (!h)
 		return ERR_INVALID_HANDLE;
-	if (nStoredType < 0 || nStoredType > 3 || nProcessedType < 0 || nProcessedType > 3)
+	if (!valid_type(nStoredType) || !valid_type(nProcessedType))
 		return ERR_INVALID_TEMPLATE_TYPE;
 	if (!valid_template(nStoredType, pStoredTemplate) || !valid_template(nProcessedType, pProcessedTemplate) || !pnMatchScore || !pnHitNumber)
 		return ERR_INVALID_PARAM;
