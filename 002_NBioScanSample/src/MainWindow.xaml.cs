@@ -108,13 +108,14 @@ namespace NBioScanSample
                 txtDeviceStatus.Text = "Device Open Success." + Environment.NewLine
                                      + "[" + cboDeviceList.SelectedItem.ToString() + "]";
                 btnCapture.IsEnabled = true;
+                btnCapture.Visibility = Visibility.Visible;
+                btnAutoDetection.Visibility = Visibility.Visible;
                 return;
             }
 
             txtDeviceStatus.Text = "Device Open Fail." + Environment.NewLine
                                  + "Error Code [" + m_NBioScan.m_dwResult.ToString() + "]";
-            // After a failed open the buttons stay hidden; a later successful open only re-enables
-            // Capture and does not show it again.
+            // After a failed open the buttons stay hidden until a later open succeeds.
             btnCapture.Visibility = Visibility.Hidden;
             btnAutoDetection.Visibility = Visibility.Hidden;
         }

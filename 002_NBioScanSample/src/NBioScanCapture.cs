@@ -248,8 +248,9 @@ namespace NBioScanSample
                         Beep(0x0300, 200);
 
 
-                        // The image is one byte per pixel, so Width * Height bytes are copied. For
-                        // example, 400 x 500 gives 200000 bytes.
+                        if (m_bp != null) m_bp.Dispose();
+                        // The image is one byte per pixel, copied a row of Width bytes at a time,
+                        // since each bitmap row is padded to Stride bytes, a multiple of four.
                         m_bp = new System.Drawing.Bitmap(
                                     (int)m_CapturedImage.Width,
                                     (int)m_CapturedImage.Height,
@@ -258,8 +259,8 @@ namespace NBioScanSample
                                     new System.Drawing.Rectangle(0, 0, m_bp.Width, m_bp.Height),
                                     ImageLockMode.WriteOnly,
                                     System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
-                        Marshal.Copy(m_CapturedImage.Image, 0, bd.Scan0,
-                                    (int)(m_CapturedImage.Width * m_CapturedImage.Height));
+                        for (int y = 0; y < m_bp.Height; y++)
+                            Marshal.Copy(m_CapturedImage.Image, y * m_bp.Width, bd.Scan0 + y * bd.Stride, m_bp.Width);
                         m_bp.UnlockBits(bd);
 
                         // Palette returns a copy, so the edited grey ramp must be assigned back.
@@ -399,6 +400,7 @@ namespace NBioScanSample
             if (m_NBioScan.m_dwResult != 0)
             {
                 System.Windows.MessageBox.Show(m_msg.ErrorMessage(m_NBioScan.m_dwResult));
+                ControlsEnabled(true);
                 return;
             }
 
@@ -444,6 +446,7 @@ namespace NBioScanSample
                             Beep(0x0300, 200);
 
 
+                            if (m_bp != null) m_bp.Dispose();
                             m_bp = new System.Drawing.Bitmap(
                                         (int)m_CapturedImage.Width,
                                         (int)m_CapturedImage.Height,
@@ -452,8 +455,8 @@ namespace NBioScanSample
                                         new System.Drawing.Rectangle(0, 0, m_bp.Width, m_bp.Height),
                                         ImageLockMode.WriteOnly,
                                         System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
-                            Marshal.Copy(m_CapturedImage.Image, 0, bd.Scan0,
-                                        (int)(m_CapturedImage.Width * m_CapturedImage.Height));
+                            for (int y = 0; y < m_bp.Height; y++)
+                                Marshal.Copy(m_CapturedImage.Image, y * m_bp.Width, bd.Scan0 + y * bd.Stride, m_bp.Width);
                             m_bp.UnlockBits(bd);
 
                             ColorPalette pal = m_bp.Palette;
@@ -522,6 +525,7 @@ namespace NBioScanSample
                             Beep(0x0280, 150);
                             Beep(0x0300, 200);
 
+                            if (m_bp != null) m_bp.Dispose();
                             m_bp = new System.Drawing.Bitmap(
                                         (int)m_CapturedImage.Width,
                                         (int)m_CapturedImage.Height,
@@ -530,8 +534,8 @@ namespace NBioScanSample
                                         new System.Drawing.Rectangle(0, 0, m_bp.Width, m_bp.Height),
                                         ImageLockMode.WriteOnly,
                                         System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
-                            Marshal.Copy(m_CapturedImage.Image, 0, bd.Scan0,
-                                        (int)(m_CapturedImage.Width * m_CapturedImage.Height));
+                            for (int y = 0; y < m_bp.Height; y++)
+                                Marshal.Copy(m_CapturedImage.Image, y * m_bp.Width, bd.Scan0 + y * bd.Stride, m_bp.Width);
                             m_bp.UnlockBits(bd);
 
                             ColorPalette pal = m_bp.Palette;

@@ -103,8 +103,8 @@ namespace NBioScanSample
             {
                 btnStart.IsEnabled  = true;
                 btnFinish.IsEnabled = false;
-                // Set by Close while polling, so the window closes only after the thread has left
-                // its loop.
+                // Set by Close or the title-bar close while polling, so the window closes only after
+                // the thread has left its loop.
                 if (m_bEndForm)
                 {
                     Close();
@@ -127,6 +127,18 @@ namespace NBioScanSample
         private void btnFinish_Click(object sender, RoutedEventArgs e)
         {
             m_bStopCheckFinger = true;
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // The title-bar close also waits for the poller to stop; its end signal closes the
+            // window again.
+            if (m_bRunCheckFinger)
+            {
+                e.Cancel = true;
+                m_bEndForm = true;
+                m_bStopCheckFinger = true;
+            }
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

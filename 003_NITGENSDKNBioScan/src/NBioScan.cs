@@ -1571,9 +1571,11 @@ namespace NITGEN.SDK.NBioScan
 			_CaptureOption = (_NBioScan_CAPTURE_OPTION)Marshal.PtrToStructure((IntPtr)pCaptureOption, typeof(_NBioScan_CAPTURE_OPTION));
 
 			_NBioScan_CAPTURED_IMAGE* _pCapturedImage = stackalloc _NBioScan_CAPTURED_IMAGE[1];
-			// CaptureOption stays referenced through this call, so its callback delegate is kept
-			// alive while the library may invoke it.
+			// Only a function pointer reaches the library, so CaptureOption is kept alive through
+			// this call; otherwise its callback delegate could be collected while the library may
+			// invoke it.
 			m_dwResult = NBioScan_Capture(this.m_hNBioScan, _pCapturedImage, &_CaptureOption);
+			GC.KeepAlive(CaptureOption);
 
 			if (m_dwResult == 0x00000000)
 			{
