@@ -145,11 +145,7 @@ namespace NITGEN.SDK.NBioScan
 			public class DEVICE_ID
 			{
 				public const Int16 NONE									= 0x0000;
-				/// <summary>
-				/// 0x00FF fits in Int16, so this is simply 255. The unchecked cast has no effect on
-				/// the value.
-				/// </summary>
-				public const Int16 AUTO									= unchecked((Int16)0x00FF);
+				public const Int16 AUTO									= 0x00FF;
 			}
 
 			public class DEVICE_NAME
@@ -165,7 +161,7 @@ namespace NITGEN.SDK.NBioScan
 				/// All bits set (uint.MaxValue) asks the library to use its own configured value
 				/// instead of a caller-given one.
 				/// </summary>
-				public const uint DEFAULT								= unchecked((uint)0xFFFFFFFF);
+				public const uint DEFAULT								= 0xFFFFFFFF;
 			}
 
 			public class TIMEOUT
@@ -174,7 +170,7 @@ namespace NITGEN.SDK.NBioScan
 				/// Same all-bits-set convention as QUALITY.DEFAULT. It differs from NO_TIMEOUT
 				/// below, which is 0xFFFF (65535).
 				/// </summary>
-				public const uint DEFAULT								= unchecked((uint)0xFFFFFFFF);
+				public const uint DEFAULT								= 0xFFFFFFFF;
 				public const uint NO_TIMEOUT							= 0x0000FFFF;
 			}
 
@@ -322,9 +318,9 @@ namespace NITGEN.SDK.NBioScan
 				/// </summary>
 				public ADJUST_OPTION()
 				{
-					FingerDrawWnd = (IntPtr)0x00000000;
-					CallBackFunction = (ADJUST_CALLBACK_FUNC)null;
-					UserParam = (IntPtr)0x00000000;
+					FingerDrawWnd = IntPtr.Zero;
+					CallBackFunction = null;
+					UserParam = IntPtr.Zero;
 				}
 			}
 
@@ -369,13 +365,13 @@ namespace NITGEN.SDK.NBioScan
 				/// </summary>
 				public CAPTURE_OPTION()
 				{
-					FingerDrawWnd = (IntPtr)0x00000000;
+					FingerDrawWnd = IntPtr.Zero;
 					TimeOut = NBioScan.Type.TIMEOUT.DEFAULT;
 					ImageQuality = 40;
 					RollPreviewStopQuality = 30;
 					CFType = CF_TYPE.FLAT_SINGLE;
-					CallBackFunction = (CAPTURE_CALLBACK_FUNC)null;
-					UserParam = (IntPtr)0x00000000;
+					CallBackFunction = null;
+					UserParam = IntPtr.Zero;
 				}
 			}
 
@@ -1263,7 +1259,7 @@ namespace NITGEN.SDK.NBioScan
 			IntPtr hNBioScan,
 			_NBioScan_CAPTURED_IMAGE* pCapturedImage,
 			NBioScan.Type.ROTATION_VALUE nAngleValue,
-			_NBioScan_CAPTURED_IMAGE* pSegImage
+			_NBioScan_CAPTURED_IMAGE* pRotationImage
 		);
 
 		[DllImport("NBioScan.dll", EntryPoint="NBioScan_GetQualityInfo", CallingConvention=CallingConvention.StdCall)]
@@ -1313,7 +1309,7 @@ namespace NITGEN.SDK.NBioScan
 		/// </summary>
 		~NBioScan()
 		{
-			if (m_hNBioScan != (IntPtr)0x00000000)
+			if (m_hNBioScan != IntPtr.Zero)
 			{
 				NBioScan_Terminate(out this.m_hNBioScan);
 			}
@@ -1352,8 +1348,7 @@ namespace NITGEN.SDK.NBioScan
 		{
 			m_dwResult = 0x00000000;
 
-			NBioScan.Type.INIT_INFO_0 _InitInfo = new NBioScan.Type.INIT_INFO_0();
-			_InitInfo = InitInfo;
+			NBioScan.Type.INIT_INFO_0 _InitInfo = InitInfo;
 			// Forced to 0 after copying, so the caller's StructureType value never reaches the
 			// library.
 			_InitInfo.StructureType = 0;
@@ -1455,8 +1450,7 @@ namespace NITGEN.SDK.NBioScan
 		{
 			m_dwResult = 0x00000000;
 
-			NBioScan.Type.DEVICE_INFO_0 _DeviceInfo = new NBioScan.Type.DEVICE_INFO_0();
-			_DeviceInfo = DeviceInfo;
+			NBioScan.Type.DEVICE_INFO_0 _DeviceInfo = DeviceInfo;
 			// Forced to 0 after copying, as in SetInitInfo.
 			_DeviceInfo.StructureType = 0;
 			m_dwResult = NBioScan_SetDeviceInfo(m_hNBioScan, DeviceID, 0, &_DeviceInfo);
@@ -1534,11 +1528,11 @@ namespace NITGEN.SDK.NBioScan
 		{
 			m_dwResult = 0x00000000;
 			
-			Int32 _bExistFinger = 0x00000000;
+			Int32 _bExistFinger = NBioScan.Type.FALSE;
 			m_dwResult = NBioScan_CheckFinger(m_hNBioScan, &_bExistFinger);
 
 			// Only an exact 1 counts as a finger; any other nonzero value gives false.
-			bExistFinger = ( (_bExistFinger == 1) ? true : false);
+			bExistFinger = (_bExistFinger == NBioScan.Type.TRUE);
 
 			return m_dwResult;
 		}
@@ -1562,13 +1556,12 @@ namespace NITGEN.SDK.NBioScan
 			else
 				m_dwResult = 0x00000000;
 
-			_NBioScan_CAPTURE_OPTION _CaptureOption = new _NBioScan_CAPTURE_OPTION();
 			// This is a 50-byte scratch area that holds the marshalled option. It must be at least
 			// the marshalled size of CAPTURE_OPTION. StructureToPtr turns the delegate into a
 			// function pointer, and PtrToStructure then reads the same bytes as the native struct.
 			byte* pCaptureOption = stackalloc byte[50];
 			Marshal.StructureToPtr(CaptureOption, (IntPtr)pCaptureOption, true);
-			_CaptureOption = (_NBioScan_CAPTURE_OPTION)Marshal.PtrToStructure((IntPtr)pCaptureOption, typeof(_NBioScan_CAPTURE_OPTION));
+			_NBioScan_CAPTURE_OPTION _CaptureOption = (_NBioScan_CAPTURE_OPTION)Marshal.PtrToStructure((IntPtr)pCaptureOption, typeof(_NBioScan_CAPTURE_OPTION));
 
 			_NBioScan_CAPTURED_IMAGE* _pCapturedImage = stackalloc _NBioScan_CAPTURED_IMAGE[1];
 			// Only a function pointer reaches the library, so CaptureOption is kept alive through
@@ -1602,7 +1595,7 @@ namespace NITGEN.SDK.NBioScan
 		/// </summary>
 		public uint Process(NBioScan.Type.PROCESS_OPTION ProcessOption, NBioScan.Type.CAPTURED_IMAGE CapturedImage, out NBioScan.Type.TEMPLATES_DATA TemplateData)
 		{
-			return this.Process(ProcessOption, CapturedImage, out TemplateData, (NBioScan.Type.TEMPLATES_DATA)null);
+			return this.Process(ProcessOption, CapturedImage, out TemplateData, null);
 		}
 
 		/// <summary>
@@ -1643,7 +1636,7 @@ namespace NITGEN.SDK.NBioScan
 			(*_pCapturedImage).CFType = CapturedImage.CFType;
 			(*_pCapturedImage).Width = CapturedImage.Width;
 			(*_pCapturedImage).Height = CapturedImage.Height;
-			(*_pCapturedImage).Image = (byte*)(IntPtr)Marshal.AllocHGlobal(_nImageSize);
+			(*_pCapturedImage).Image = (byte*)Marshal.AllocHGlobal(_nImageSize);
 			Marshal.Copy(CapturedImage.Image, 0, (IntPtr)(*_pCapturedImage).Image, _nImageSize);
 
 			_NBioScan_TEMPLATES_DATA* _pStoredTemplates = stackalloc _NBioScan_TEMPLATES_DATA[1];
@@ -1655,13 +1648,13 @@ namespace NITGEN.SDK.NBioScan
 			{
 				(*_pStoredTemplates).TemplateType = StoredTemplates.TemplateType;
 				(*_pStoredTemplates).TemplateCount = StoredTemplates.TemplateCount;
-				(*_pStoredTemplates).TemplateData = (_NBioScan_TEMPLATE_DATA*)(IntPtr)Marshal.AllocHGlobal(sizeof(_NBioScan_TEMPLATE_DATA) * StoredTemplates.TemplateCount);
+				(*_pStoredTemplates).TemplateData = (_NBioScan_TEMPLATE_DATA*)Marshal.AllocHGlobal(sizeof(_NBioScan_TEMPLATE_DATA) * StoredTemplates.TemplateCount);
 
 				for (byte i = 0; i < StoredTemplates.TemplateCount; i++)
 				{
 					(*_pStoredTemplates).TemplateData[i].FingerID = StoredTemplates.TemplateData[i].FingerID;
 					(*_pStoredTemplates).TemplateData[i].Length = (uint)StoredTemplates.TemplateData[i].Data.Length;
-					(*_pStoredTemplates).TemplateData[i].Data = (byte*)(IntPtr)Marshal.AllocHGlobal(StoredTemplates.TemplateData[i].Data.Length);
+					(*_pStoredTemplates).TemplateData[i].Data = (byte*)Marshal.AllocHGlobal(StoredTemplates.TemplateData[i].Data.Length);
 					Marshal.Copy(StoredTemplates.TemplateData[i].Data, 0, (IntPtr)(*_pStoredTemplates).TemplateData[i].Data, StoredTemplates.TemplateData[i].Data.Length);
 				}
 			}
@@ -1724,12 +1717,12 @@ namespace NITGEN.SDK.NBioScan
 
 			(*_pStoredTemplate).FingerID = StoredTemplate.FingerID;
 			(*_pStoredTemplate).Length = (uint)StoredTemplate.Data.Length;
-			(*_pStoredTemplate).Data = (byte*)(IntPtr)Marshal.AllocHGlobal(StoredTemplate.Data.Length);
+			(*_pStoredTemplate).Data = (byte*)Marshal.AllocHGlobal(StoredTemplate.Data.Length);
 			Marshal.Copy(StoredTemplate.Data, 0, (IntPtr)(*_pStoredTemplate).Data, StoredTemplate.Data.Length);
 
 			(*_pProcessedTemplate).FingerID = ProcessedTemplate.FingerID;
 			(*_pProcessedTemplate).Length = (uint)ProcessedTemplate.Data.Length;
-			(*_pProcessedTemplate).Data = (byte*)(IntPtr)Marshal.AllocHGlobal(ProcessedTemplate.Data.Length);
+			(*_pProcessedTemplate).Data = (byte*)Marshal.AllocHGlobal(ProcessedTemplate.Data.Length);
 			Marshal.Copy(ProcessedTemplate.Data, 0, (IntPtr)(*_pProcessedTemplate).Data, ProcessedTemplate.Data.Length);
 
 			// The score and hit number are copied out even when the result is nonzero, so check
@@ -1769,7 +1762,7 @@ namespace NITGEN.SDK.NBioScan
 			(*_pCapturedImage).CFType = CapturedImage.CFType;
 			(*_pCapturedImage).Width = CapturedImage.Width;
 			(*_pCapturedImage).Height = CapturedImage.Height;
-			(*_pCapturedImage).Image = (byte*)(IntPtr)Marshal.AllocHGlobal(_nImageSize);
+			(*_pCapturedImage).Image = (byte*)Marshal.AllocHGlobal(_nImageSize);
 			Marshal.Copy(CapturedImage.Image, 0, (IntPtr)(*_pCapturedImage).Image, _nImageSize);
 			
 			_NBioScan_SEGMENT_IMAGES* _pSegImage = stackalloc _NBioScan_SEGMENT_IMAGES[1];
@@ -1838,7 +1831,7 @@ namespace NITGEN.SDK.NBioScan
 			(*_pCapturedImage).CFType = CapturedImage.CFType;
 			(*_pCapturedImage).Width = CapturedImage.Width;
 			(*_pCapturedImage).Height = CapturedImage.Height;
-			(*_pCapturedImage).Image = (byte*)(IntPtr)Marshal.AllocHGlobal(_nImageSize);
+			(*_pCapturedImage).Image = (byte*)Marshal.AllocHGlobal(_nImageSize);
 			Marshal.Copy(CapturedImage.Image, 0, (IntPtr)(*_pCapturedImage).Image, _nImageSize);
 			
 			_NBioScan_CAPTURED_IMAGE* _pRotationImage = stackalloc _NBioScan_CAPTURED_IMAGE[1];
@@ -1888,7 +1881,7 @@ namespace NITGEN.SDK.NBioScan
 			(*_pCapturedImage).CFType = CapturedImage.CFType;
 			(*_pCapturedImage).Width = CapturedImage.Width;
 			(*_pCapturedImage).Height = CapturedImage.Height;
-			(*_pCapturedImage).Image = (byte*)(IntPtr)Marshal.AllocHGlobal(_nImageSize);
+			(*_pCapturedImage).Image = (byte*)Marshal.AllocHGlobal(_nImageSize);
 			Marshal.Copy(CapturedImage.Image, 0, (IntPtr)(*_pCapturedImage).Image, _nImageSize);
 
 			_NBioScan_QUALITY_INFO_0* _pQualityInfo = stackalloc _NBioScan_QUALITY_INFO_0[1];
