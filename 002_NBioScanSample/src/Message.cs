@@ -14,107 +14,107 @@ namespace NBioScanSample
             string szRet = "";
 
             // Each code appears once, so the order of the tests does not change the result.
-            if (dwResult == 268)
+            if (dwResult == NBioScan.Error.CAPTURE_TIMEOUT)
             {
                 szRet = "Capture Timeout.";
             }
-            else if (dwResult == 271)
+            else if (dwResult == NBioScan.Error.CAPTURE_REMOVE_FINGER)
             {
                 szRet = "A finger is on a sensor.";
             }
-            else if (dwResult == 272)
+            else if (dwResult == NBioScan.Error.CAPTURE_DIRTY_SENSOR)
             {
                 szRet = "Cleaning a sensor.";
             }
-            else if (dwResult == 270)
+            else if (dwResult == NBioScan.Error.CAPTURE_FAIL)
             {
                 szRet = "Capture failed.";
             }
-            else if (dwResult == 269)
+            else if (dwResult == NBioScan.Error.LOST_DEVICE)
             {
                 szRet = "Lost device.";
             }
-            else if (dwResult == 2)
+            else if (dwResult == NBioScan.Error.INVALID_PARAM)
             {
                 szRet = "Invalid parameter.";
             }
-            else if (dwResult == 3)
+            else if (dwResult == NBioScan.Error.OUT_OF_MEMORY)
             {
                 szRet = "Out of memory.";
             }
-            else if (dwResult == 4)
+            else if (dwResult == NBioScan.Error.INVALID_LICENSE)
             {
                 szRet = "Invalid license.";
             }
-            else if (dwResult == 5)
+            else if (dwResult == NBioScan.Error.EXPIRED_LICENSE)
             {
                 szRet = "Expired license.";
             }
-            else if (dwResult == 8)
+            else if (dwResult == NBioScan.Error.INVALID_CAPTURE_QUALITY)
             {
                 szRet = "Invalid capture quality.";
             }
-            else if (dwResult == 6)
+            else if (dwResult == NBioScan.Error.INVALID_STRUCT_TYPE)
             {
                 szRet = "Invalid struct type.";
             }
-            else if (dwResult == 7)
+            else if (dwResult == NBioScan.Error.INVALID_DEFAULT_TIMEOUT)
             {
                 szRet = "Invalid timeout value.";
             }
-            else if (dwResult == 9)
+            else if (dwResult == NBioScan.Error.FUNCTION_FAIL)
             {
                 szRet = "Function failed.";
             }
-            else if (dwResult == 26)
+            else if (dwResult == NBioScan.Error.INVALID_TEMPLATE_TYPE)
             {
                 szRet = "Invalid template type.";
             }
-            else if (dwResult == 27)
+            else if (dwResult == NBioScan.Error.INVALID_CPATURE_OPTION)
             {
                 szRet = "Invalid capture option.";
             }
-            else if (dwResult == 257)
+            else if (dwResult == NBioScan.Error.DEVICE_ALREADY_OPENED)
             {
                 szRet = "Device already opened.";
             }
-            else if (dwResult == 256)
+            else if (dwResult == NBioScan.Error.DEVICE_OPEN_FAIL)
             {
                 szRet = "Device open failed.";
             }
-            else if (dwResult == 258)
+            else if (dwResult == NBioScan.Error.INVALID_DEVICE_ID)
             {
                 szRet = "Invalid device ID.";
             }
-            else if (dwResult == 259)
+            else if (dwResult == NBioScan.Error.WRONG_DEVICE_ID)
             {
                 szRet = "Wrong device ID.";
             }
-            else if (dwResult == 260)
+            else if (dwResult == NBioScan.Error.DEVICE_INIT_FAIL)
             {
                 szRet = "Device init failed.";
             }
-            else if (dwResult == 262)
+            else if (dwResult == NBioScan.Error.GET_DEVICE_INFO)
             {
                 szRet = "Fail to get device info.";
             }
-            else if (dwResult == 263)
+            else if (dwResult == NBioScan.Error.DEVICE_BRIGHTNESS)
             {
                 szRet = "Invalid Brightness value.";
             }
-            else if (dwResult == 264)
+            else if (dwResult == NBioScan.Error.DEVICE_CONTRAST)
             {
                 szRet = "Invalid Contrast value.";
             }
-            else if (dwResult == 265)
+            else if (dwResult == NBioScan.Error.NOT_SUPPORT_DEVICEIOCONTROL)
             {
                 szRet = "Not support device control.";
             }
-            else if (dwResult == 266)
+            else if (dwResult == NBioScan.Error.NOT_SUPPORT_AUTOON)
             {
                 szRet = "Not support auto on";
             }
-            else if (dwResult == 267)
+            else if (dwResult == NBioScan.Error.SET_CALLBACK)
             {
                 szRet = "Fail to set callback.";
             }

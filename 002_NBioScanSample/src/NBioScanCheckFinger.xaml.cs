@@ -73,7 +73,7 @@ namespace NBioScanSample
                     {
                         // This delegate runs later and reads m_dwResult then, not at the moment
                         // the error was seen.
-                        if (m_NBioScan.m_dwResult == 266)
+                        if (m_NBioScan.m_dwResult == NBioScan.Error.NOT_SUPPORT_AUTOON)
                         {
                             System.Windows.MessageBox.Show("NBioScanERROR_NOT_SUPPORT_AUTOON");
                         }
