@@ -191,7 +191,7 @@ namespace NBioScan_TestdotNET
 		/// </summary>
 		private void END_CHECK_FINGER( object sender )	{
 			// Disables the timer first, so the 100 ms repeat does not run this callback again.
-			END_TIMER.Change( -1, -1 );
+			END_TIMER.Change( Timeout.Infinite, Timeout.Infinite );
 
 			m_bRunCheckFinger = false;
 

@@ -44,7 +44,7 @@ namespace NBioScanSample
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             m_NBioScan = new NBioScan();
-            m_OpenedDeviceID = 0;
+            m_OpenedDeviceID = NBioScan.Type.DEVICE_ID.NONE;
             m_msg = new Message();
             // The SDK reports failures through m_dwResult rather than exceptions; zero means
             // success after every call.
@@ -54,13 +54,13 @@ namespace NBioScanSample
                 return;
             }            
 
-			NBioScan.Type.VERSION Version = new NBioScan.Type.VERSION();
+			NBioScan.Type.VERSION Version;
             m_NBioScan.GetVersion(out Version);
             this.Title = string.Format("eNBioScan Demo (Version : v{0}.{1})", Version.Major, Version.Minor);
             cboDeviceList.Items.Clear();
 
-            UInt32 deviceCount = 0;
-            Int16[] dummy = null;
+            UInt32 deviceCount;
+            Int16[] dummy;
             // The IDs array is not used; only the count and the extended info array are read.
             m_NBioScan.EnumerateDevice(out deviceCount, out dummy, out m_DeviceInfoEx);
             if (m_NBioScan.m_dwResult != 0)
@@ -91,9 +91,9 @@ namespace NBioScanSample
             Storyboard aniCvasStart = (Storyboard)this.FindResource("st_CvasStartShow");
             // The previous device is closed before opening another, so at most one stays open.
             m_NBioScan.CloseDevice(m_OpenedDeviceID);
-            // 255 is the ID passed to OpenDevice for the auto-detect entry and for a cleared
+            // AUTO is the ID passed to OpenDevice for the auto-detect entry and for a cleared
             // selection.
-            m_OpenedDeviceID = 255;
+            m_OpenedDeviceID = NBioScan.Type.DEVICE_ID.AUTO;
             if (cboDeviceList.SelectedIndex > 0)
             {
                 // The ID packs the instance into the high byte and the name ID into the low byte;

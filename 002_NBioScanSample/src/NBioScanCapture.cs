@@ -44,8 +44,8 @@ namespace NBioScanSample
         bool m_bRunRollThread = false;
         bool m_bRunFlatThread = false;
         /// <summary>
-        /// Stop requests that the callback turns into return codes: m_bComposeStart gives 100,
-        /// m_bFlatStop gives 1.
+        /// Stop requests that the callback turns into return codes: m_bComposeStart gives
+        /// COMPOSE_START, m_bFlatStop gives 1.
         /// </summary>
         bool m_bComposeStart = false;
         bool m_bFlatStop = false;
@@ -72,18 +72,18 @@ namespace NBioScanSample
 
         /// <summary>
         /// Fills the timeout and quality fields for the mode. A ticked Default box leaves the field
-        /// at 0xffffffff; an unticked one takes the slider value (0-100).
+        /// at the library default; an unticked one takes the slider value (0-100).
         /// </summary>
         private void CaptureModeSel(bool Auto)
         {
             if (Auto)
             {
-                m_CaptureOption.TimeOut = (uint)0xffffffff;
-                m_CaptureOption.ImageQuality = (uint)0xffffffff;
+                m_CaptureOption.TimeOut = NBioScan.Type.TIMEOUT.DEFAULT;
+                m_CaptureOption.ImageQuality = NBioScan.Type.QUALITY.DEFAULT;
 
                 if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL_SINGLE)
                 {
-                    m_CaptureOption.RollPreviewStopQuality = (uint)0xffffffff;
+                    m_CaptureOption.RollPreviewStopQuality = NBioScan.Type.QUALITY.DEFAULT;
 
                     if (chbCQuality.IsChecked == false)
                     {
@@ -109,12 +109,12 @@ namespace NBioScanSample
             }
             else
             {
-                m_CaptureOption.TimeOut = 0xffff;
+                m_CaptureOption.TimeOut = NBioScan.Type.TIMEOUT.NO_TIMEOUT;
                 // Manual capture ends on a button press, so the preview stop quality is cleared.
                 m_CaptureOption.RollPreviewStopQuality = 0;
                 if (m_CaptureOption.CFType == NBioScan.Type.CF_TYPE.ROLL_SINGLE)
                 {
-                    m_CaptureOption.ImageQuality = (uint)0xffffffff;
+                    m_CaptureOption.ImageQuality = NBioScan.Type.QUALITY.DEFAULT;
 
                     if (chbCQuality.IsChecked == false)
                     {
@@ -125,7 +125,7 @@ namespace NBioScanSample
                 {
                     // Manual Flat uses a fixed quality of 100, so the capture-quality Default box
                     // is disabled in that mode.
-                    m_CaptureOption.ImageQuality = (uint)100;
+                    m_CaptureOption.ImageQuality = 100;
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace NBioScanSample
         private uint MyCaptureCallBack(ref NBioScan.Type.CAPTURE_CALLBACK_PARAM pParam, IntPtr pUserParam)
         {
             string szComposing = null;
-            if (pParam.DeviceError == 62)
+            if (pParam.DeviceError == NBioScan.Type.CAPTURE_CALLBACK_MSG.COMPOSE_ING)
                 szComposing = "Compose start";
             // Copied into locals so the queued UI update shows this call's values.
             double CQuality = pParam.Quality;
@@ -202,7 +202,7 @@ namespace NBioScanSample
 
             // Checked before m_bFlatStop, so a compose request wins if both are set.
             if (m_bComposeStart == true)
-                return 100;
+                return NBioScan.Type.CAPTURE_CALLBACK_MSG.COMPOSE_START;
 
             if (m_bFlatStop == true)
                 return 1;
@@ -390,7 +390,7 @@ namespace NBioScanSample
             // not stop the new one at once.
             m_bComposeStart = false;
            
-            NBioScan.Type.INIT_INFO_0 StOption = new NBioScan.Type.INIT_INFO_0();
+            NBioScan.Type.INIT_INFO_0 StOption;
             // Read, change one field, write back, so the other init settings keep their current
             // values.
             m_NBioScan.GetInitInfo(out StOption);
