@@ -47,7 +47,7 @@ namespace NBioScanSample
         /// </summary>
         public void CheckFingerThreadFun()
         {
-            bool bFingerExist = false;
+            bool bFingerExist;
             while (!m_bStopCheckFinger)
             {
                 m_NBioScan.CheckFinger(out bFingerExist);

@@ -129,7 +129,7 @@ namespace NBioScan_TestdotNET
 		/// </summary>
 		public void CheckFingerThreadFun()	{
 			// if cancel button is clicked stop
-			bool bFingerExist = false;
+			bool bFingerExist;
 			// Polls with no delay until Stop or Exit sets the flag.
 			while( !m_bStopCheckFinger )	{
 				// Check finger => success, m_dwResult is 0.
